@@ -95,7 +95,7 @@ namespace EvmeRio
 
             string parameters = "token=" + token + "&edificio=" + building + "&administracion=" + administracion + "&id=" + idusuario + "&apartamento=" + apartamento;
 
-            ConexionConArchivosPhp.LlamoArchivoPhp(parameters, "https://portal.example/EvmeRio/", "InsertarTokenNotificaciones.php");
+            ConexionConArchivosPhp.LlamoArchivoPhp(parameters, AppInfo.Url + "EvmeRio/", "InsertarTokenNotificaciones.php");
 
         }
 
