@@ -67,8 +67,8 @@ namespace Android
 			var navigation = (NavigationPage)Xamarin.Forms.Application.Current.MainPage;
 			if (shown != null)
 				shown.SetResult(command == shown.Accept);
-			else if (words[0] == "page")
-				((CarouselPage)navigation.RootPage).CurrentPage = ((CarouselPage)navigation.RootPage).Children[int.Parse(words[1]) - 1];
+			else if (words[0] == "page" && navigation.RootPage is CarouselPage carousel)
+				carousel.CurrentPage = carousel.Children[int.Parse(words[1]) - 1];
 			else if (words[0] == "refresh")
 				refreshView.IsRefreshing = true;
 			else if (words[0] == "back")
