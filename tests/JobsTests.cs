@@ -54,7 +54,7 @@ namespace EvmeRio.Tests
 		{
 			var device = Start();
 			device.Do("1 beto");
-			device.Do("2 beto123");
+			device.Do("2 beto+1=2&3");
 
 			var screen = device.Do("5");
 
@@ -90,11 +90,16 @@ namespace EvmeRio.Tests
 		[Fact]
 		public void SecondStartListsTheKeptUserAndItsRowOpensWebBrowser()
 		{
-			LogInRemembered(Start(), "ana", "ana123");
+			LogInRemembered(Start(), "beto", "beto+1=2&3");
 			var device = Start(keepProperties: true);
 
-			Assert.Contains("[1] Torre Sol 101 11", device.Settle());
-			Assert.Contains("WebView: https://www.portal.example/inicio.php?id=11", device.Do("1"));
+			Assert.Contains("[1] Torre Sol 202 12", device.Settle());
+			Assert.Contains("WebView: https://www.portal.example/inicio.php?id=12", device.Do("1"));
+
+			device.Do("back");
+			AppInfo.Url = "http://127.0.0.1:1/";
+			Assert.Contains("ALERT Error", device.Do("1"));
+			Assert.Contains("[1] Torre Sol 202 12", device.Do("Ok"));
 		}
 
 		[Fact]
@@ -118,7 +123,7 @@ namespace EvmeRio.Tests
 			LogInRemembered(Start(), "ana", "ana123");
 			var device = Start(keepProperties: true);
 			device.Do("page 2");
-			LogInRemembered(device, "beto", "beto123");
+			LogInRemembered(device, "beto", "beto+1=2&3");
 			device.Do("back");
 			Assert.DoesNotContain("202 12", device.Do("page 1"));
 
@@ -132,7 +137,7 @@ namespace EvmeRio.Tests
 			var device = Start(keepProperties: true);
 			device.Do("page 2");
 			device.Do("1 beto");
-			device.Do("2 beto123");
+			device.Do("2 beto+1=2&3");
 			device.Do("page 1");
 
 			var screen = device.Do("3");
@@ -146,11 +151,11 @@ namespace EvmeRio.Tests
 		{
 			var device = Start();
 			Assert.Contains("PasswordRecoveryPage", device.Do("6"));
-			device.Do("1 carla@example.com");
+			device.Do("1 carla+mar@example.com");
 
 			device.Do("2");
 
-			WaitFor(() => Portal.Mails.Any(mail => mail.Contains("carla@example.com")));
+			WaitFor(() => Portal.Mails.Any(mail => mail.Contains("carla+mar@example.com")));
 		}
 
 		// The error paths that the jobs rest on

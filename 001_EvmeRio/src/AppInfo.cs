@@ -29,7 +29,7 @@ namespace EvmeRio
 
         public string TraeDatosPOST(string user, string pass)
         {
-            return ConexionConArchivosPhp.LlamoArchivoPhp("user=" + user + "&password=" + pass, Url + "EvmeRio/", "TraeDatos.php").Result;
+            return ConexionConArchivosPhp.LlamoArchivoPhp("user=" + WebUtility.UrlEncode(user) + "&password=" + WebUtility.UrlEncode(pass), Url + "EvmeRio/", "TraeDatos.php").Result;
         }
 
         public Task<string> VerificoUsuarioClavePOST(string usuario, string clave, string adm, string url)
@@ -39,7 +39,7 @@ namespace EvmeRio
 
         public Task<string> PasswordRecoveryPOST(string email)
         {
-            return ConexionConArchivosPhp.LlamoArchivoPhp("email=" + email, Url + "EvmeRio/", "RecuperarClave.php");
+            return ConexionConArchivosPhp.LlamoArchivoPhp("email=" + WebUtility.UrlEncode(email), Url + "EvmeRio/", "RecuperarClave.php");
         }
     }
 }

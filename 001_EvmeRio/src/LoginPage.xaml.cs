@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Net;
 using System.Net.Http;
 using Xamarin.Forms;
 
@@ -19,10 +20,10 @@ namespace EvmeRio
 
         private void Button_Clicked(object sender, EventArgs e)
         {
-            string username = "user=" + Username.Text;
-            string password = "&password=" + Userpassword.Text;
-            string usuario = "usuario=" + Username.Text;
-            string clave = "&clave=" + Userpassword.Text;
+            string username = "user=" + WebUtility.UrlEncode(Username.Text);
+            string password = "&password=" + WebUtility.UrlEncode(Userpassword.Text);
+            string usuario = "usuario=" + WebUtility.UrlEncode(Username.Text);
+            string clave = "&clave=" + WebUtility.UrlEncode(Userpassword.Text);
             string adm = "&adm=7";
             string url = "&url=https://portal.example/";
 

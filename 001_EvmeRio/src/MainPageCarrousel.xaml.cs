@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -278,10 +279,17 @@ namespace EvmeRio
             if (myListView != null)
                 myListView.SelectedItem = null;
 
-            string loginRedirectUrl = await LoginRedirectUrlAsync(e.Item);
+            try
+            {
+                string loginRedirectUrl = await LoginRedirectUrlAsync(e.Item);
 
-            if (!string.IsNullOrEmpty(loginRedirectUrl))
-                await Navigation.PushAsync(new WebBrowser(loginRedirectUrl, AppInfo.CookieContainer));
+                if (!string.IsNullOrEmpty(loginRedirectUrl))
+                    await Navigation.PushAsync(new WebBrowser(loginRedirectUrl, AppInfo.CookieContainer));
+            }
+            catch (Exception ex)
+            {
+                _ = DisplayAlert("Error", ex.ToString(), "Ok");
+            }
 
             activityIndicator.IsRunning = false;
         }
@@ -295,15 +303,15 @@ namespace EvmeRio
             AppInfo myAppInfo = new AppInfo();
 
             // First Login (into main page)
-            var user = "user=" + myItem.UserName;
-            var password = "&password=" + myItem.Password;
+            var user = "user=" + WebUtility.UrlEncode(myItem.UserName);
+            var password = "&password=" + WebUtility.UrlEncode(myItem.Password);
 
             // On the event of successful login, return the redirect url
             var login = await myAppInfo.LoginPOST(user, password);
             if (login == "OK")
             {
-                var usuario = "usuario=" + myItem.UserName;
-                var clave = "&clave=" + myItem.Password;
+                var usuario = "usuario=" + WebUtility.UrlEncode(myItem.UserName);
+                var clave = "&clave=" + WebUtility.UrlEncode(myItem.Password);
                 var adm = "&adm=7";
                 var url = "&url=https://www.portal.example/";
                 var loginRedirectUrl = await myAppInfo.VerificoUsuarioClavePOST(usuario, clave, adm, url);
