@@ -140,7 +140,7 @@ namespace EvmeRio
         RefreshView ReturnUpdatedRefreshView(List<User> accounts)
         {
             // Get the ListView
-            var customerList = new ListView
+            var userList = new ListView
             {
                 HeightRequest = 300,
                 BackgroundColor = Color.Transparent,
@@ -189,12 +189,12 @@ namespace EvmeRio
                 })
             };
 
-            customerList.ItemTapped += List_ItemTapped;
+            userList.ItemTapped += List_ItemTapped;
 
             // Refresh
             var refreshView = new RefreshView
             {
-                Content = customerList,
+                Content = userList,
             };
 
             refreshView.Command = new Command(async () =>
