@@ -314,9 +314,7 @@ namespace EvmeRio
                 var clave = "&clave=" + WebUtility.UrlEncode(myItem.Password);
                 var adm = "&adm=7";
                 var url = "&url=https://www.portal.example/";
-                var loginRedirectUrl = await myAppInfo.VerificoUsuarioClavePOST(usuario, clave, adm, url);
-
-                return loginRedirectUrl;
+                return await myAppInfo.VerificoUsuarioClavePOST(usuario, clave, adm, url);
             }
 
             return String.Empty;
