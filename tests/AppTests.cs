@@ -11,7 +11,7 @@ namespace EvmeRio.Tests
 	/// <summary>
 	/// Each test starts the app on the stand-in device, against the portal stand-in, and acts as a person would
 	/// </summary>
-	public class JobsTests
+	public class AppTests
 	{
 		static readonly string portalUrl = Portal.Start("http://127.0.0.1:0").Urls.First() + "/";
 
@@ -158,7 +158,7 @@ namespace EvmeRio.Tests
 			WaitFor(() => Portal.Mails.Any(mail => mail.Contains("carla+mar@example.com")));
 		}
 
-		// The error paths that the jobs rest on
+		// Error paths
 
 		[Fact]
 		public void WrongPasswordShowsAccesoDenegadoWithThePortalsReason()
